@@ -214,7 +214,7 @@ namespace norteRo.Metier.Mouvement.Barre
 		/// <param name="Nur"></param>
 		/// <param name="annuler"></param>
 		/// <returns></returns>
-		private ULogInfo MAJInvBar(ContexteMetier ContexteMetier, long noBarreCode, bool ForceMaj, bool Nur = false, bool annuler = false)
+		public ULogInfo MAJInvBar(ContexteMetier ContexteMetier, long noBarreCode, bool ForceMaj, bool Nur = false, bool annuler = false)
 		{
             using (var ula_mi = ContexteMetier.UseLog("MAJ-INV"))
             {
@@ -402,10 +402,10 @@ WHERE be.no_barreent = '{noBarreCode}' and ({!Nur} or (ic.no_barrecode & 16383) 
                                             // that. ForceUpdateMaster is left off for these rows.
                                             newqs.ForceUpdateMaster = false;
                                             imaginvent.Add(newqs);//modifie la table invnewarticle pour la compabitibilité avec les fichiers d'inventaire sur site client
-                                            // Marks the scanned line with maj = !annuler (true on
-                                            // apply, false on cancel). This is what the maj
-                                            // filters above read on the next run.
-                                            InsUpdateMagic InsMajBarre = new InsUpdateMagic("barrecode", new Field[] { new Field("maj", !annuler) }, data.DataReader.GetString(0));
+                                            // Marks the scanned line with maj = 2 on apply and 0 on
+                                            // cancel. This is what the maj filters above read on
+                                            // the next run.
+                                            InsUpdateMagic InsMajBarre = new InsUpdateMagic("barrecode", new Field[] { new Field("maj", annuler ? 0 : 2) }, data.DataReader.GetString(0));
                                             imaginvent.Add(InsMajBarre);//modifie la table barrecode pour contenir les modification d'inventaire.
                                         }
                                     }
