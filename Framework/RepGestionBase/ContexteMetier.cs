@@ -254,6 +254,7 @@ namespace RepGestionBase
         /// </summary>
         public void SQLReader(string sql, Action<DataReaderArgs> action, params object[] parameters)
         {
+            ProgressTraitment.Stats.CheckCancel();
             using (var cmd = Database.Command(Connection, null, sql, parameters))
             using (var reader = cmd.ExecuteReader())
             {

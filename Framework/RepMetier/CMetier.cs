@@ -99,7 +99,7 @@ namespace RepMetier
             refTable.RaiseConstruction(this);
         }
 
-        public object this[string column]
+        public dynamic this[string column]
         {
             get
             {
@@ -170,6 +170,7 @@ namespace RepMetier
         internal OdbcTransaction Transaction;
         internal bool OwnConnection;
         internal bool RaiseCloture;
+        internal ContexteMetier Contexte;
         public InterContexteTransaction InterContexteTransaction { get; } = new InterContexteTransaction();
     }
 
@@ -261,7 +262,7 @@ namespace RepMetier
         {
             if (_Transaction != null)
                 throw new InvalidOperationException("une transaction est déjà ouverte");
-            var t = new TransactionMetier() { OwnConnection = connexionPropre, RaiseCloture = cloture };
+            var t = new TransactionMetier() { OwnConnection = connexionPropre, RaiseCloture = cloture, Contexte = ctx };
             t.Connection = connexionPropre ? Database.Open(ctx.NUR) : ctx.Connection;
             t.Transaction = t.Connection.BeginTransaction();
             _Transaction = t;
@@ -278,11 +279,15 @@ namespace RepMetier
             if (jobtype != JobTypes.Aucun)
                 JobTypes = jobtype;
             var runner = new InstructionRunner(_Transaction.Connection, _Transaction.Transaction);
+            // l'enregistrement est la dernière étape du traitement
+            var stats = _Transaction.Contexte.ProgressTraitment.Stats;
+            stats.ChangeToStep(Math.Max(stats.Steps.Count - 1, 0), instructions.Count);
             for (int i = 0; i < instructions.Count; i += maxByBlock)
             {
                 var block = new Instructions();
                 block.AddRange(instructions.Skip(i).Take(maxByBlock));
                 block.Execute(runner);
+                stats.CurrentNbMade += block.Count;
             }
         }
 

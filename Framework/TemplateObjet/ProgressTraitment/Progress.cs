@@ -47,7 +47,7 @@ namespace TemplateObjet.ProgressTraitment
         public List<ProgressStep> Steps { get; } = new List<ProgressStep>();
         public int CurrentStep { get; private set; }
         public long CurrentTotal { get; private set; }
-        /// <summary>l'annulation demandée arrête le traitement au prochain élément traité</summary>
+        /// <summary>l'annulation demandée arrête le traitement au prochain élément traité ou à la prochaine lecture</summary>
         public bool CancelRequested { get; set; }
 
         public long CurrentNbMade
@@ -55,8 +55,7 @@ namespace TemplateObjet.ProgressTraitment
             get { return _CurrentNbMade; }
             set
             {
-                if (CancelRequested)
-                    throw new CancelException(true);
+                CheckCancel();
                 _CurrentNbMade = value;
             }
         }
@@ -76,7 +75,16 @@ namespace TemplateObjet.ProgressTraitment
         {
             CurrentStep = step;
             CurrentTotal = total;
-            CurrentNbMade = 0;
+            _CurrentNbMade = 0;
+        }
+
+        /// <summary>
+        /// Lève CancelException quand l'annulation est demandée
+        /// </summary>
+        public void CheckCancel()
+        {
+            if (CancelRequested)
+                throw new CancelException(true);
         }
     }
 
