@@ -57,3 +57,40 @@ BEGIN
   RETURN NULL;
 END $$ LANGUAGE plpgsql;
 CREATE TRIGGER barreent_t_qte AFTER INSERT OR UPDATE OR DELETE ON barrecode FOR EACH ROW EXECUTE FUNCTION barreent_t_qte();
+
+-- Mouvements de stock : un entête, un mouvement par magasin (sens -1 émetteur, +1 récepteur,
+-- no_magasinlien l'autre magasin), ses lignes par modèle et ses détails par article (taille)
+CREATE TABLE libtaille (no_libtaille bigserial PRIMARY KEY, ordre int, libelle text);
+CREATE TABLE mvtent (
+  no_mvtent bigserial PRIMARY KEY, libelle text, datetra timestamp, coef_pa numeric, typereal int,
+  typeuniversal bigint, no_collection bigint, valide boolean DEFAULT false, date_modif timestamp);
+CREATE TABLE mvtmagasin (
+  no_mvtmagasin bigserial PRIMARY KEY, no_mvtent bigint, no_magasin bigint, no_magasinlien bigint,
+  sens int, maj int DEFAULT 0, datevaleur timestamp, t_dateoriginale timestamp,
+  t_qt_cde numeric DEFAULT 0, t_qt_mvtcde numeric DEFAULT 0, t_qt_a numeric DEFAULT 0);
+CREATE TABLE mvtlig (no_mvtlig bigserial PRIMARY KEY, no_mvtmagasin bigint, no_critmod bigint, pm boolean DEFAULT false, coef_pa numeric);
+CREATE TABLE mvtdet (
+  no_mvtdet bigserial PRIMARY KEY, no_mvtlig bigint, no_article bigint,
+  qt_cde numeric DEFAULT 0, qt_mvt numeric DEFAULT 0, qt_mvtcde numeric DEFAULT 0, qt_a numeric DEFAULT 0);
+CREATE TABLE mvtdetdate (no_mvtdetdate bigserial PRIMARY KEY, no_mvtdet bigint, qt_mvt numeric, qt_mvtcde numeric, datevaleur timestamp);
+-- transfert créé (mouvement récepteur) et mouvements des commandes qu'il prend en compte
+CREATE TABLE mvtlien (no_mvtlien bigserial PRIMARY KEY, no_mvtmagasin bigint, no_mvtmagasincde bigint);
+
+-- t_dateoriginale : date du transfert de l'entête
+CREATE FUNCTION mvtmagasin_t_dateoriginale() RETURNS trigger AS $$
+BEGIN
+  NEW.t_dateoriginale := (SELECT datetra FROM mvtent WHERE no_mvtent = NEW.no_mvtent);
+  RETURN NEW;
+END $$ LANGUAGE plpgsql;
+CREATE TRIGGER mvtmagasin_t_dateoriginale BEFORE INSERT OR UPDATE OF no_mvtent ON mvtmagasin FOR EACH ROW EXECUTE FUNCTION mvtmagasin_t_dateoriginale();
+
+-- t_qt_cde, t_qt_mvtcde, t_qt_a : totaux des détails du mouvement
+CREATE FUNCTION mvtmagasin_t_qt() RETURNS trigger AS $$
+BEGIN
+  UPDATE mvtmagasin SET (t_qt_cde, t_qt_mvtcde, t_qt_a) =
+    (SELECT COALESCE(sum(d.qt_cde), 0), COALESCE(sum(d.qt_mvtcde), 0), COALESCE(sum(d.qt_a), 0)
+       FROM mvtdet AS d JOIN mvtlig AS l USING(no_mvtlig) WHERE l.no_mvtmagasin = mvtmagasin.no_mvtmagasin)
+   WHERE no_mvtmagasin IN (SELECT no_mvtmagasin FROM mvtlig WHERE no_mvtlig IN (NEW.no_mvtlig, OLD.no_mvtlig));
+  RETURN NULL;
+END $$ LANGUAGE plpgsql;
+CREATE TRIGGER mvtmagasin_t_qt AFTER INSERT OR UPDATE OR DELETE ON mvtdet FOR EACH ROW EXECUTE FUNCTION mvtmagasin_t_qt();

@@ -4,32 +4,14 @@ using System.Linq;
 using System.Data.Odbc;
 using LoadResources;
 using logger;
-using ManagedReports;
-using ManagedReports.CrbeReport;
-using ralrifen_Systeme.SQL;
 using RepClient;
-using RepClient.Helpers;
-using RepClient.Proxys;
-using RepClient.Templates;
 using RepCommon;
-using RepCommon.BarCode;
-using RepCommon.CClientServeur;
-using RepCommon.CClientServeur.Templates;
 using RepCommon.Constantes;
-using RepCommon.Expressions;
-using RepCommon.Outils;
 using RepGestionBase;
-using RepGestionBase.DataBase;
-using RepGestionBase.Haystack;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
-using RepProgCommun;
 using TemplateObjet;
-using TemplateObjet.Helpers;
-using TemplateObjet.ReplicationCom;
-using RepCommon.Collection;
-using Template = RepClient.Templates.Template;
 
 namespace norteRo.Metier.Mouvement
 {
@@ -42,7 +24,7 @@ namespace norteRo.Metier.Mouvement
         /// order, or that fail the segmentation check, are collected in DicModeleErreur. Nothing is
         /// written until the save section, and every MetierMvt is rolled back on failure.
         /// </summary>
-        private static void ImportationTransfertAJourX(ContexteMetier ContexteMetier, Dictionary<string, LigneTra> DicLignes,
+        public static void ImportationTransfertAJourX(ContexteMetier ContexteMetier, Dictionary<string, LigneTra> DicLignes,
            Dictionary<string, MetierMvt> DicMetierMvt, string Libelle, decimal Coef_Pa,
            List<long> BonCdes, bool Reliquat, bool Preparation, DateTime? DateValidite, Instructions ListInsPlus, ULog ulog, bool Cde, Dictionary<string, RefErreur> DicModeleErreur)
         {
@@ -606,6 +588,8 @@ namespace norteRo.Metier.Mouvement
                                 }
                                 else
                                 {
+                                    if (!dicMvtValideLigne.ContainsKey(pair.Key))
+                                        dicMvtValideLigne.Add(pair.Key, new HashSet<long>());
                                     foreach (long value in pair.Value)
                                     {
                                         if (!dicMvtValideLigne[pair.Key].Contains(value))
@@ -656,6 +640,8 @@ namespace norteRo.Metier.Mouvement
                                 }
                                 else
                                 {
+                                    if (!dicMvtValideLigne.ContainsKey(pair.Key))
+                                        dicMvtValideLigne.Add(pair.Key, new HashSet<long>());
                                     foreach (long value in pair.Value)
                                     {
                                         if (!dicMvtValideLigne[pair.Key].Contains(value))

@@ -291,6 +291,16 @@ namespace RepMetier
             }
         }
 
+        /// <summary>
+        /// Requête exécutée dans la transaction de l'objet ; rend la première colonne de la première ligne
+        /// </summary>
+        protected object TransactionScalar(string sql, params object[] parameters)
+        {
+            if (_Transaction == null)
+                throw new InvalidOperationException("aucune transaction ouverte");
+            return new InstructionRunner(_Transaction.Connection, _Transaction.Transaction).Scalar(sql, parameters.ToList());
+        }
+
         public void Commit()
         {
             var t = _Transaction;

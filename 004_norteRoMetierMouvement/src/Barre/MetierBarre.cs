@@ -15,7 +15,6 @@ using logger;
 using TemplateObjet;
 using RepCommon.Constantes;
 using RepGestionSQL.AutoSql;
-using MetierMvt;
 using TemplateObjet.API;
 using RepClient;
 using LoadResources;

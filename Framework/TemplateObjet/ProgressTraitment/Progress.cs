@@ -16,10 +16,7 @@ namespace TemplateObjet
             ParUtilisateur = parUtilisateur;
         }
     }
-}
 
-namespace TemplateObjet.ProgressTraitment
-{
     /// <summary>
     /// Une étape d'un traitement
     /// </summary>
@@ -36,6 +33,11 @@ namespace TemplateObjet.ProgressTraitment
             AvecCompteur = avecCompteur;
         }
     }
+}
+
+namespace TemplateObjet.ProgressTraitment
+{
+    using TemplateObjet;
 
     /// <summary>
     /// Avancement d'un traitement : étapes, étape en cours, nombre traité sur total
