@@ -94,3 +94,9 @@ BEGIN
   RETURN NULL;
 END $$ LANGUAGE plpgsql;
 CREATE TRIGGER mvtmagasin_t_qt AFTER INSERT OR UPDATE OR DELETE ON mvtdet FOR EACH ROW EXECUTE FUNCTION mvtmagasin_t_qt();
+
+-- Accès des applications externes (appareils et associations) et profils des utilisateurs
+CREATE TABLE profil (no_profil bigserial PRIMARY KEY, libelle text);
+CREATE TABLE app_externe (
+  no_app_externe bigserial PRIMARY KEY, guid text, titre text, no_profil bigint, suspendu boolean DEFAULT false,
+  launcher_mode boolean DEFAULT false, apps text, options text, date_modif timestamp);

@@ -10,12 +10,8 @@ namespace Parametrage.AppAccess
 
     using AvTextBox;
 
-    using DesignProgress;
 
     using LienSGBDM;
-    using LienSGBDM.SGBDM;
-    using LienSGBDM.UIs;
-    using piu_Systeme.Core;
 
     using Listes;
 
@@ -35,7 +31,6 @@ namespace Parametrage.AppAccess
 
     using VegaControl;
     using VegaControl.Templates;
-    using VegaControl.Utility;
 
     /// <summary>
     /// Configuration d'une application d'accès.

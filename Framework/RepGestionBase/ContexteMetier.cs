@@ -198,6 +198,59 @@ namespace RepGestionBase
     }
 
     /// <summary>
+    /// Utilisateur connecté
+    /// </summary>
+    public class Utilisateur
+    {
+        public string Nom;
+        public long No_Profil;
+    }
+
+    /// <summary>
+    /// Le réplicateur : applique les instructions à la base, en une transaction ; il connaît l'utilisateur connecté
+    /// </summary>
+    public static class Replicateur
+    {
+        public static Utilisateur CurrentUser = new Utilisateur() { Nom = Environment.UserName };
+
+        internal static void Apply(OdbcConnection cnx, Instructions instructions, ULog logs, RepPriorities priority, JobTypes jobType)
+        {
+            using (var tr = cnx.BeginTransaction())
+            {
+                instructions.Execute(new InstructionRunner(cnx, tr));
+                tr.Commit();
+            }
+            logs.Info("réplicateur : {0} instruction(s) {1} appliquée(s), priorité {2}", instructions.Count, jobType, priority);
+        }
+    }
+
+    /// <summary>
+    /// Clients des API du service, réglés par BACKEND_API_URL (adresse du serveur) et BACKEND_API_KEY (« uid/secret » ou « uid/secret/cléPartagée »)
+    /// </summary>
+    public class ApiClients
+    {
+        public static string Url = Environment.GetEnvironmentVariable("BACKEND_API_URL") ?? "http://127.0.0.1:5080/";
+        public static string Key = Environment.GetEnvironmentVariable("BACKEND_API_KEY") ?? "";
+
+        readonly Dictionary<Type, RepClient.Api.IApiClient> _Clients = new Dictionary<Type, RepClient.Api.IApiClient>();
+
+        public T GetApi<T>() where T : RepClient.Api.IApiClient, new()
+        {
+            RepClient.Api.IApiClient client;
+            if (!_Clients.TryGetValue(typeof(T), out client))
+            {
+                client = new T();
+                client.Init(new Uri(new Uri(Url), client.GetRootPath()));
+                var key = Key.Split('/');
+                if (key.Length >= 2)
+                    client.SetCredentials(key[0], key[1], key.Length > 2 ? key[2] : null);
+                _Clients[typeof(T)] = client;
+            }
+            return (T)client;
+        }
+    }
+
+    /// <summary>
     /// Contexte d'un traitement métier : base, journal, avancement, paramètres
     /// </summary>
     public class ContexteMetier : IDisposable
@@ -213,6 +266,7 @@ namespace RepGestionBase
         public HashSet<long> MagasinsSegmentation = new HashSet<long>();
         public UserParams UserParams { get; private set; }
         public Progression ProgressTraitment { get; } = new Progression();
+        public ApiClients APIs { get; } = new ApiClients();
         public ULog Logs { get; private set; }
 
         public ContexteMetier(string repNoMagasin = "1", int nur = 1, ULog logs = null)

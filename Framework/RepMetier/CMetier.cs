@@ -18,12 +18,15 @@ namespace RepMetier
         public string Table { get; private set; }
         public string Where { get; private set; }
         public string OrderBy { get; private set; }
+        /// <summary>valeurs des '?' de la condition</summary>
+        public object[] Parameters { get; private set; }
 
-        public ChampWhere(string table, string where, string orderBy)
+        public ChampWhere(string table, string where, string orderBy, params object[] parameters)
         {
             Table = table;
             Where = where;
             OrderBy = orderBy;
+            Parameters = parameters;
         }
     }
 
@@ -115,10 +118,10 @@ namespace RepMetier
             }
         }
 
-        internal bool Load(OdbcConnection cnx, string where, string orderBy)
+        internal bool Load(OdbcConnection cnx, ChampWhere where)
         {
-            var sql = "SELECT * FROM " + Ref.TableName + " WHERE " + where + (string.IsNullOrEmpty(orderBy) ? "" : " ORDER BY " + orderBy) + " LIMIT 1";
-            using (var cmd = new OdbcCommand(sql, cnx))
+            var sql = "SELECT * FROM " + Ref.TableName + " WHERE " + where.Where + (string.IsNullOrEmpty(where.OrderBy) ? "" : " ORDER BY " + where.OrderBy) + " LIMIT 1";
+            using (var cmd = Database.Command(cnx, null, sql, where.Parameters))
             using (var reader = cmd.ExecuteReader())
             {
                 if (!reader.Read())
@@ -217,13 +220,13 @@ namespace RepMetier
         public void Load(ContexteMetier ctx, ChampWhere where)
         {
             foreach (var t in _Tables.Where(t => t.Ref.TableName == where.Table))
-                t.Load(ctx.Connection, where.Where, where.OrderBy);
+                t.Load(ctx.Connection, where);
         }
 
         /// <summary>
         /// Sauvegarde les lignes de l'objet, après contrôle ; avec TransactionClient, dans une transaction validée ici
         /// </summary>
-        public void Sauvegarde(ContexteMetier ctx, bool envoiReplicateur = false)
+        public void Sauvegarde(ContexteMetier ctx)
         {
             EvAvantSauvegarde?.Invoke(this, EventArgs.Empty);
             var erreurs = ListCheckData(ctx);
@@ -249,8 +252,6 @@ namespace RepMetier
                     RollBack();
                 throw;
             }
-            if (envoiReplicateur)
-                ctx.Logs.Info("{0} sauvegardé, envoi au réplicateur ({1})", GetType().Name, RepPriorities);
         }
 
         /// <summary>

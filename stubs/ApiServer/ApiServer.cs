@@ -54,6 +54,7 @@ namespace ApiServer
             _Seed = seed;
             AddResource(new Route("/api/WebConnect/*", this, HandleWebConnect));
             AddResource(new Route("/api/Core/App/SharedKeyProof", this, HandleSharedKeyProof));
+            AddResource(new Route("/api/Core/App/Binding", this, HandleBinding));
         }
 
         JArray Collection(string name)
@@ -119,13 +120,41 @@ namespace ApiServer
                 return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(SSLCertificate.GetCertHashString().ToUpper())));
         }
 
-        object HandleWebConnect(HttpRequest request)
+        void Authorize(HttpRequest request)
         {
             var key = request.GetHeader("X-API-Key");
             var token = request.GetHeader("X-API-Token");
             var access = key != null ? Access(a => (string)a["guid"] + "/" + (string)a["secret"] == key) : token != null ? Access(a => (string)a["token"] == token) : null;
             if (access == null)
                 throw new ApiError(HttpStatusCode.Unauthorized, "accès refusé");
+        }
+
+        /// <summary>
+        /// Association d'une application : nouveau secret et nouvelle clé partagée pour ce guid
+        /// </summary>
+        object HandleBinding(HttpRequest request)
+        {
+            Authorize(request);
+            if (request.Method != "PUT")
+                throw new ApiError(HttpStatusCode.MethodNotAllowed, request.Method);
+            string guid;
+            if (!request.Query.TryGetValue("guid", out guid) || guid == "")
+                throw new ApiError(HttpStatusCode.BadRequest, "guid manquant");
+            var accesses = (JArray)(_Seed["accesses"] ?? (_Seed["accesses"] = new JArray()));
+            Access(a => (string)a["guid"] == guid)?.Remove();
+            var access = new JObject()
+            {
+                ["guid"] = guid,
+                ["secret"] = Convert.ToBase64String(RandomNumberGenerator.GetBytes(18)).Replace('/', '_').Replace('+', '-'),
+                ["sharedKey"] = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)),
+            };
+            accesses.Add(access);
+            return new JObject() { ["Guid"] = guid, ["Secret"] = access["secret"], ["SharedKey"] = access["sharedKey"] };
+        }
+
+        object HandleWebConnect(HttpRequest request)
+        {
+            Authorize(request);
 
             var route = request.Path.Substring("/api/WebConnect/".Length);
             var body = request.Body.Length > 0 ? JToken.Parse(Encoding.UTF8.GetString(request.Body)) : null;

@@ -266,22 +266,6 @@ namespace RepGestionBase.Replication
     }
 
     /// <summary>
-    /// Le réplicateur : applique les instructions à la base, en une transaction
-    /// </summary>
-    public static class Replicateur
-    {
-        internal static void Apply(OdbcConnection cnx, Instructions instructions, ULog logs, RepPriorities priority, JobTypes jobType)
-        {
-            using (var tr = cnx.BeginTransaction())
-            {
-                instructions.Execute(new InstructionRunner(cnx, tr));
-                tr.Commit();
-            }
-            logs.Info("réplicateur : {0} instruction(s) {1} appliquée(s), priorité {2}", instructions.Count, jobType, priority);
-        }
-    }
-
-    /// <summary>
     /// Contexte du réplicateur pour les services
     /// </summary>
     public class ContexteReplicateur : IDisposable
