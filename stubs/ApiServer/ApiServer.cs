@@ -297,7 +297,9 @@ namespace ApiServer
             server.Configuration.BindAddresses = listen.ToArray();
             server.RunAsync(false);
             Console.WriteLine("API sur " + string.Join(", ", listen) + " ; Entrée pour arrêter");
-            Console.ReadLine();
+            // entrée fermée (lancé en arrière-plan) : tourne jusqu'à l'arrêt du processus
+            if (Console.ReadLine() == null)
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             server.Stop();
         }
     }

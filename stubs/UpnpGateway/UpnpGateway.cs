@@ -98,7 +98,9 @@ namespace UpnpGateway
             {
                 gw.Changed += () => Console.WriteLine("redirections : " + string.Join(", ", gw.Mappings.Values.Select(m => m.Protocol + " " + m.ExternalPort + " -> " + m.InternalClient + ":" + m.InternalPort + " (" + m.Description + ")")));
                 Console.WriteLine("passerelle UPnP sur udp://" + gw.DiscoveryEndPoint + " ; Entrée pour arrêter");
-                Console.ReadLine();
+                // entrée fermée (lancé en arrière-plan) : tourne jusqu'à l'arrêt du processus
+                if (Console.ReadLine() == null)
+                    System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
         }
     }
