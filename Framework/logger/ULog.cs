@@ -36,10 +36,6 @@ namespace logger
     {
         public string Name;
         public List<ULogEntry> Entries = new List<ULogEntry>();
-
-        public bool HasErrors { get { return Entries.Exists(e => e.Level == ULogLevel.Error); } }
-
-        public bool HasWarnings { get { return Entries.Exists(e => e.Level == ULogLevel.Warning); } }
     }
 
     /// <summary>

@@ -60,7 +60,7 @@ namespace EmbeddedHttpServer.Core
                     _Server.Logs.Warning(xx, "erreur à l'acceptation d'une connexion");
                     continue;
                 }
-                var t = Task.Run(() => HandleClientAsync(client));
+                _ = Task.Run(() => HandleClientAsync(client));
             }
         }
 

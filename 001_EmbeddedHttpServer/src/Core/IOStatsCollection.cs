@@ -42,8 +42,6 @@ namespace EmbeddedHttpServer.Core
             return _Stats.GetOrAdd(key, k => new IOStats() { ListenPoint = k });
         }
 
-        public IEnumerable<IOStats> All { get { return _Stats.Values; } }
-
         public IOStats this[string listenPoint]
         {
             get { IOStats s; return _Stats.TryGetValue(listenPoint, out s) ? s : null; }
