@@ -152,7 +152,7 @@ namespace EmbeddedHttpServer.Core
                     Count(ref _Stats._BytesReceived, reader.LastRequestLength);
                     var response = await ProcessAsync(request).ConfigureAwait(false);
                     bool keepAlive = KeepAlive(request);
-                    Count(ref _Stats._BytesSent, await WriteResponseAsync(stream, request, response, keepAlive).ConfigureAwait(false));
+                    await WriteResponseAsync(stream, request, response, keepAlive).ConfigureAwait(false);
                     usage.CurrentPath = null;
                     if (!keepAlive || usage.CloseRequested)
                         break;
@@ -216,7 +216,7 @@ namespace EmbeddedHttpServer.Core
             return contentType.StartsWith("text/") || contentType.Contains("javascript") || contentType.Contains("json") || contentType.Contains("xml");
         }
 
-        async Task<long> WriteResponseAsync(Stream stream, HttpRequest request, HttpResponse response, bool keepAlive)
+        async Task WriteResponseAsync(Stream stream, HttpRequest request, HttpResponse response, bool keepAlive)
         {
             var body = response.GetBody();
             var acceptEncoding = request.GetHeader("Accept-Encoding") ?? "";
@@ -244,9 +244,10 @@ namespace EmbeddedHttpServer.Core
             output.Write(headBytes, 0, headBytes.Length);
             if (request.Method != "HEAD")
                 output.Write(body, 0, body.Length);
+            // compté avant l'envoi : le client qui a reçu la réponse la trouve dans les chiffres
+            Count(ref _Stats._BytesSent, output.Length);
             await stream.WriteAsync(output.GetBuffer(), 0, (int)output.Length).ConfigureAwait(false);
             await stream.FlushAsync().ConfigureAwait(false);
-            return output.Length;
         }
 
         /// <summary>
