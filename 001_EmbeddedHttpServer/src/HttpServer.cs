@@ -997,7 +997,7 @@ namespace EmbeddedHttpServer
             // et on vérifie si l'une d'entre elle est sur un sous-réseau priorisé
             foreach (var ipInfo in GetReachableIPAddresses())
             {
-                if (ipInfo.Address.AddressFamily == AddressFamily.InterNetwork)
+                if (ipInfo.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipInfo.Address))
                 {
                     foreach (IPSubnet isn in nets)
                     {

@@ -80,7 +80,9 @@ namespace EmbeddedHttpServer.Tests
             Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
             Assert.Contains("ui-widget", await http.GetStringAsync("/theme/jquery-ui.css"));
             Assert.Contains("jQuery JavaScript Library v2.1.0", await http.GetStringAsync("/core/resources/jquery-2.js"));
-            Assert.Contains("jQuery UI", await http.GetStringAsync("/core/resources/jquery-ui-1.js"));
+            var jqueryUi = await http.GetStringAsync("/core/resources/jquery-ui-1.js");
+            Assert.Contains("jQuery UI - v1.10.4", jqueryUi);
+            Assert.DoesNotContain("require(", jqueryUi);
             Assert.Equal("image/png", (await http.GetAsync("/core/resources/ui-lightness/images/ui-icons_222222_256x240.png")).Content.Headers.ContentType.MediaType);
             Assert.Contains("url(\"images/", await http.GetStringAsync("/core/resources/ui-lightness/jquery-ui.css"));
             Assert.Equal("joker", await http.GetStringAsync("/files/a/b.txt"));
@@ -182,6 +184,7 @@ namespace EmbeddedHttpServer.Tests
                 }
                 var lan = server.GetLanIP();
                 Assert.NotNull(lan);
+                Assert.False(IPAddress.IsLoopback(lan));
                 Assert.Contains(lan, reachable);
                 var v6 = server.GetPublicIPv6Address();
                 Assert.True(v6 == null || (!v6.IsIPv6LinkLocal && !IPAddress.IsLoopback(v6)));
