@@ -19,7 +19,7 @@ namespace EmbeddedHttpServer.Tests
 {
     public static class Net
     {
-        static int _Port = 21000 + Environment.ProcessId % 500 * 20;
+        static int _Port = 21000 + Environment.ProcessId % 250 * 20;
 
         public static int FreePort() { return Interlocked.Increment(ref _Port); }
 

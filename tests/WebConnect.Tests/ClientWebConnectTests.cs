@@ -28,7 +28,7 @@ namespace WebConnect.Tests
     /// </summary>
     public class ApiFixture : IDisposable
     {
-        static int _Port = 26000 + Environment.ProcessId % 500 * 4;
+        static int _Port = 27000 + Environment.ProcessId % 500 * 4;
         public readonly ApiServer.ApiServer Server;
         public readonly int HttpPort = Interlocked.Increment(ref _Port), HttpsPort = Interlocked.Increment(ref _Port);
         public readonly string SharedKey = Convert.ToBase64String(Enumerable.Range(1, 32).Select(i => (byte)i).ToArray());
