@@ -29,7 +29,7 @@ namespace Parametrage.AppAccess
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             foreach (var app in AppInfo.All.Where(a => a.Type == type && !excluded.Contains(a.Id)))
                 this.listApps.Items.Add(app);
-            var bas = new Panel() { Dock = DockStyle.Bottom, Height = 40 };
+            var bas = new Panel() { Dock = DockStyle.Bottom, Height = 40, Width = this.ClientSize.Width };
             this.vButtonTemplateOk.Location = new Point(210, 8);
             this.vButtonTemplateCancel.Location = new Point(129, 8);
             this.vButtonTemplateCancel.Visible = allowCancel;

@@ -16,7 +16,7 @@ namespace Parametrage.AppAccess
         }
 
         public string Id;
-        public string Title;
+        public string Title { get; set; }
         public AppType Type;
         public bool SupportLauncherMode;
 

@@ -47,11 +47,14 @@ namespace Parametrage.AppAccess
             return access;
         }
 
+        /// <summary>
+        /// L'accès enregistré, null s'il n'existe pas
+        /// </summary>
         public static MetierAppAccess Charger(ContexteMetier ctx, long noAppExterne)
         {
             var access = new MetierAppAccess();
             access.Load(ctx, new ChampWhere("app_externe", "no_app_externe = ?", "", noAppExterne));
-            return access;
+            return access.IsCreation() ? null : access;
         }
 
         public long? NoAppExterne { get { return (long?)_AppExterne["no_app_externe"]; } }

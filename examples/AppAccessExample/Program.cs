@@ -25,6 +25,11 @@ static class Program
         else
             using (var ctx = new ContexteMetier())
                 access = MetierAppAccess.Charger(ctx, long.Parse(args[0]));
+        if (access == null)
+        {
+            Console.Error.WriteLine("aucun accès n° " + args[0]);
+            return 1;
+        }
         Application.EnableVisualStyles();
         Application.Run(new AppConfig(access));
         Console.WriteLine(access.IsCreation() ? "aucun enregistrement" : "accès " + access.NoAppExterne + " (" + access.GetAppAccessGuid() + ")");

@@ -93,6 +93,8 @@ namespace Parametrage.AppAccess.Tests
                 Assert.False(Find<Panel>(form, "vPanel1").Visible);
                 Assert.Equal("PAR", Find<TextBox>(form, "textBoxMagasin").Text);
             }
+            using (var ctx = new ContexteMetier())
+                Assert.Null(MetierAppAccess.Charger(ctx, -1));
         }
 
         static string Column(string column, long no) { return Convert.ToString(Db.Value($"SELECT {column} FROM app_externe WHERE no_app_externe = {no}")); }
@@ -197,7 +199,11 @@ namespace Parametrage.AppAccess.Tests
 
                 Find<VButton>(form, "vButtonAddApp").PerformClick();
                 choice = OpenWindow("AppChoice");
-                choice.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                var apps = choice.Controls.OfType<ListBox>().Single();
+                Assert.Equal("Inventaire", apps.GetItemText(apps.Items[0]));
+                var buttons = choice.Controls.OfType<Panel>().Single().Controls.OfType<Button>().ToList();
+                Assert.All(buttons, b => Assert.True(b.Left >= 0 && b.Right <= choice.ClientSize.Width));
+                buttons.Single(b => b.Text == "OK").PerformClick();
                 Application.DoEvents();
                 Assert.Equal(new[] { "Caisse", "Inventaire" }, access.GetAppAccessAppsId());
                 Assert.Equal(2, list.Items.Count);
@@ -205,6 +211,12 @@ namespace Parametrage.AppAccess.Tests
                 Assert.Equal("Configuration de Inventaire", Find<GroupBox>(form, "groupCfg").Text);
                 Assert.False(Find<TextBox>(form, "textBoxMagasin").Visible);
                 Assert.True(delete.Enabled);
+
+                // le magasin vide de la Caisse refuse OK même quand la ligne d'une autre application est choisie
+                Find<VegaControl.Templates.VButtonTemplate>(form, "vButtonTemplateOk").PerformClick();
+                Assert.True(access.IsCreation());
+                Assert.Equal("Configuration de Caisse", Find<GroupBox>(form, "groupCfg").Text);
+                Assert.True(Find<Label>(form, "labelErreur").Visible);
 
                 list.Selected = 0;
                 Application.DoEvents();

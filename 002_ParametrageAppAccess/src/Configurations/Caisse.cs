@@ -38,8 +38,9 @@ namespace Parametrage.AppAccess.Configurations
 
         public bool SaveOptions(Dictionary<string, RepCommon.IAppConfig> options)
         {
-            this.labelErreur.Visible = this.textBoxMagasin.Text.Trim() == "";
-            if (this.labelErreur.Visible)
+            bool vide = this.textBoxMagasin.Text.Trim() == "";
+            this.labelErreur.Visible = vide;
+            if (vide)
             {
                 this.textBoxMagasin.Focus();
                 return false;
