@@ -11,6 +11,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Globalization;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
+using WebServiceCore.SQL;
 using norteRo.Metier.BaseSetup.MetierTheme;
 using norteRo.Metier.BaseSetup.MetierNiveau;
 using norteRo.Metier.BaseSetup.MetierMarque;

@@ -229,27 +229,28 @@ namespace ApiServer
         }
 
         /// <summary>
-        /// Un enregistrement par sa clé ; une clé JSON (objet) désigne l'enregistrement dont tous ses champs renseignés correspondent
+        /// Un enregistrement par sa clé ; une clé JSON (objet) désigne l'enregistrement qui a tous ses champs renseignés, aux mêmes valeurs
         /// </summary>
         static JObject Find(JArray records, string keyField, string value)
         {
-            Func<JObject, bool> match = value != null && value.StartsWith("{") ? Matches(JObject.Parse(value)) : r => (string)r[keyField] == value;
+            Func<JObject, bool> match = value != null && value.StartsWith("{") ? Matches(JObject.Parse(value), false) : r => (string)r[keyField] == value;
             var found = records.OfType<JObject>().FirstOrDefault(match);
             if (found == null)
                 throw new ApiError(HttpStatusCode.NotFound, "enregistrement introuvable : " + value);
             return found;
         }
 
-        static Func<JObject, bool> Matches(JObject filter)
+        /// <param name="absentMatches">vrai : un champ du filtre que l'enregistrement n'a pas ne l'écarte pas (listes)</param>
+        static Func<JObject, bool> Matches(JObject filter, bool absentMatches)
         {
             return r => filter.Properties().Where(p => p.Value.Type != JTokenType.Null).All(p =>
             {
                 var field = r.GetValue(p.Name, StringComparison.OrdinalIgnoreCase);
-                return field == null || string.Equals(field.ToString(), p.Value.ToString(), StringComparison.OrdinalIgnoreCase);
+                return field == null ? absentMatches : string.Equals(field.ToString(), p.Value.ToString(), StringComparison.OrdinalIgnoreCase);
             });
         }
 
-        static object List(JArray records, Dictionary<string, string> query)
+        object List(JArray records, Dictionary<string, string> query)
         {
             IEnumerable<JObject> items = records.OfType<JObject>();
             var pager = new JObject();
@@ -266,10 +267,17 @@ namespace ApiServer
                 }
                 else if (name == "onlyActive")
                     items = items.Where(r => !bool.Parse(value) || (bool?)r["Actif"] == true);
+                else if (name == "filtreProduit")
+                {
+                    // les lignes qui portent NoProduit sont filtrées par leur produit
+                    var produit = Matches(JObject.Parse(value), true);
+                    var produits = Collection("Produits").OfType<JObject>().Where(produit).Select(p => (string)p["No"]).ToList();
+                    items = items.Where(r => r["NoProduit"] == null ? produit(r) : produits.Contains((string)r["NoProduit"]));
+                }
                 else if (value.StartsWith("{"))
-                    items = items.Where(Matches(JObject.Parse(value)));
+                    items = items.Where(Matches(JObject.Parse(value), true));
                 else
-                    items = items.Where(Matches(new JObject() { [name] = value }));
+                    items = items.Where(Matches(new JObject() { [name] = value }, true));
             }
             var list = items.ToList();
             var sort = (string)pager["Sort"];
