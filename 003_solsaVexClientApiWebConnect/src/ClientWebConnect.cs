@@ -140,6 +140,9 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			if (sharedKey != null)
 			{
+				// An earlier key or token is dropped: the proof request accepts any certificate,
+				// so it must not carry it.
+				_AuthInfo = null;
 				_AuthRequestInfo = new AuthRequestInfo()
 				{
 					Guid = uid,
@@ -256,8 +259,8 @@ namespace solsaVex.ClientApi.WebConnect
 				var ai = _AuthInfo;
 				if (ai != null)
 				{
-					// Any header already set, for example one from SetPinnedCertificate, is sent
-					// along with the proof request.
+					// Only a header set after SetCredentials, for example one from
+					// SetPinnedCertificate, is sent along with the proof request.
 					authReqHttp.Headers.Add(ai.Header, ai.Value);
 				}
 				authReqHttp.Method = "GET";

@@ -14,10 +14,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using TemplateObjet.API;
 using Xunit;
 
@@ -114,6 +117,30 @@ namespace WebConnect.Tests
             var unknown = new ClientWebConnect("https://127.0.0.1:" + _Api.HttpsPort + "/api/WebConnect");
             unknown.SetCredentials("inconnu", "x", _Api.SharedKey);
             Assert.Contains("reconnu", Assert.Throws<Exception>(() => unknown.CatalogGetMarques()).Message);
+
+            // passée d'une clé d'API à une clé partagée, la demande de preuve n'emporte pas l'ancienne clé
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var switched = new ClientWebConnect("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/api/WebConnect");
+            switched.SetCredentials("app1", "ancien");
+            switched.SetCredentials("app1", "s3cret", _Api.SharedKey);
+            string head = null;
+            var proof = Task.Run(() =>
+            {
+                using (var tcp = listener.AcceptTcpClient())
+                using (var ssl = new SslStream(tcp.GetStream()))
+                {
+                    ssl.AuthenticateAsServer(_Api.Certificate);
+                    var buffer = new byte[8192];
+                    head = Encoding.ASCII.GetString(buffer, 0, ssl.Read(buffer, 0, buffer.Length));
+                    ssl.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 4\r\nConnection: close\r\n\r\nnull"));
+                }
+            });
+            Assert.Contains("reconnu", Assert.Throws<Exception>(() => switched.CatalogGetMarques()).Message);
+            proof.Wait();
+            listener.Stop();
+            Assert.Contains("SharedKeyProof", head);
+            Assert.DoesNotContain("ancien", head);
         }
 
         [Fact]
