@@ -646,7 +646,7 @@ namespace EmbeddedHttpServer
         public List<HttpUsage> GetUsages()
         {
             var l = new List<HttpUsage>();
-            foreach(var v in _AccessPoints)
+            foreach(var v in _AccessPoints ?? new HttpServerSlot[0])
             {
                 v.CollectUsages(l);
             }
@@ -752,12 +752,7 @@ namespace EmbeddedHttpServer
                             // pas d'infos de debug
                             break;
                         }
-                        if (e.StackTrace != null)
-                        {
-                            strmWriter.Write("<ul class='fe-ss'><li>");
-                            strmWriter.Write(WebUtility.HtmlEncode(e.StackTrace.Replace("\r", "")).Replace("\n", "</li><li>"));
-                            strmWriter.Write("</li></ul>");
-                        }
+                        // la pile d'appels n'est pas envoyée au client
                     }
                     foreach (Exception e in errorTable)
                     {
@@ -767,14 +762,11 @@ namespace EmbeddedHttpServer
                 }
                 else
                 {
-                    // sinon au format texte simple, on affiche le TT
+                    // sinon au format texte simple, on affiche les messages (sans la pile d'appels)
                     foreach (Exception e in errorTable)
                     {
                         strmWriter.Write("* ");
                         strmWriter.Write(e.Message);
-                        strmWriter.Write("\r\n\t");
-                        if (e.StackTrace != null)
-                            strmWriter.Write(e.StackTrace.Replace("\n", "\n\t"));
                         strmWriter.Write("\r\n");
                     }
                 }

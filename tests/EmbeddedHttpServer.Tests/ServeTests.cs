@@ -121,7 +121,8 @@ namespace EmbeddedHttpServer.Tests
                 body = await crash.Content.ReadAsStringAsync();
                 Assert.Contains("panne", body);
                 Assert.Contains("cause", body);
-                Assert.Contains("<ul class='fe-ss'>", body);
+                Assert.DoesNotContain("fe-ss", body);
+                Assert.DoesNotContain(nameof(HttpResourceFromStream), body);
             }
             finally { server.Stop(); }
         }
