@@ -137,13 +137,10 @@ namespace norteRo.Metier.Mouvement
                                     {
                                         if (!DicLigneTra[cleBonLine].Tailles.ContainsKey(line.Key))
                                         {
-                                            // The original size object is moved into DicLigneTra
-                                            // and then zeroed. Because it is the same instance,
-                                            // the stored entry also ends up with no quantity and
-                                            // no detail number.
-                                            DicLigneTra[cleBonLine].Tailles.Add(line.Key, line.Value);
-                                            line.Value.Qte = 0;
-                                            line.Value.No_MvtDet = 0;
+                                            // A copy of the size, with no quantity and no detail
+                                            // number, is added to DicLigneTra; the order's own
+                                            // size keeps its quantity and detail number.
+                                            DicLigneTra[cleBonLine].Tailles.Add(line.Key, line.Value.CloneZero());
                                         }
                                     }
 

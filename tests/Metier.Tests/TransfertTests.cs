@@ -143,6 +143,13 @@ INSERT INTO mvtlig (no_mvtlig, no_mvtmagasin, no_critmod) VALUES ({ligE}, {mvtE}
             Assert.Equal(new[] { 3, 1, 1, 0 }, r[net.T1]);
             Assert.Equal(new[] { 2, 0, 0, 0 }, r[net.T2]);
             Assert.Equal(false, Db.Value($"SELECT valide FROM mvtent WHERE no_mvtent = {Assert.Single(mvts2).Value.NoMvtEnt}"));
+
+            // deux commandes d'une clé, la seconde avec une taille de plus : cette taille garde sa quantité et son détail
+            var bon3 = net.Commande(new Dictionary<long, int>() { { net.T1, 3 } });
+            var bon4 = net.Commande(new Dictionary<long, int>() { { net.T1, 1 }, { net.T2, 2 } });
+            using (var ctx = new ContexteMetier())
+                Run(ctx, net.Import((net.T1, 4), (net.T2, 2)), new Dictionary<string, MetierMvt>(), new List<long>() { bon3.Ent, bon4.Ent }, cde: true);
+            Assert.Equal(new[] { 2, 2, 2, 0 }, net.Details(bon4.MvtR)[net.T2]);
         }
 
         [Fact]
