@@ -426,6 +426,7 @@ WHERE be.no_barreent = '{noBarreCode}' and ({!Nur} or (ic.no_barrecode & 16383) 
                             catch (CancelException)
                             {
                                 RollBack();
+                                throw;
                             }
                             catch
                             {
@@ -436,6 +437,7 @@ WHERE be.no_barreent = '{noBarreCode}' and ({!Nur} or (ic.no_barrecode & 16383) 
                         catch (CancelException)
                         {
                             RollBack();
+                            throw;
                         }
                         catch
                         {
@@ -531,7 +533,7 @@ WHERE be.no_barreent = '{noBarreCode}' and ({!Nur} or (ic.no_barrecode & 16383) 
                 new Field("code", code),
                 new Field("qte", qte),
                 new Field("date_modif", currentDateTime),
-                new Field("codeid", string.Format("{0}-{1}", currentDateTime.Ticks, cptInsert++))
+                new Field("codeid", string.Format("{0}-{1}", currentDateTime.Ticks, System.Threading.Interlocked.Increment(ref cptInsert)))
                 ), RepPriorities.Preview, JobTypes.Barre);
         }
 
