@@ -126,7 +126,9 @@ namespace Parametrage.AppAccess
             bool applyOrganizeFlag = this._Access.GetAppAccessAppsId().Length > 1 || (appType == AppInfo.AppType.Device && this._Access.GetAppAccessLauncherMode() && (appInfo == null || appInfo.SupportLauncherMode));
 
             this.vPanel1.Visible = applyOrganizeFlag;
-            this.noLauncherMode.Visible = false;
+            // The standalone option is offered only on creation, when the single app would get
+            // the launcher.
+            this.noLauncherMode.Visible = applyOrganizeFlag && this._Access.IsCreation() && this._Access.GetAppAccessAppsId().Length == 1;
 
             foreach (var app in this._Access.AppsInfo)
             {

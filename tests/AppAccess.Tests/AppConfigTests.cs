@@ -113,9 +113,13 @@ namespace Parametrage.AppAccess.Tests
             Assert.True(Find<Label>(form, "labelErreur").Visible);
 
             Find<TextBox>(form, "textBoxMagasin").Text = "LYO";
+            var standalone = Find<CheckBox>(form, "noLauncherMode");
+            Assert.True(standalone.Visible);
+            standalone.Checked = true;
             Find<VegaControl.Templates.VButtonTemplate>(form, "vButtonTemplateOk").PerformClick();
             Assert.False(access.IsCreation());
             long no = access.NoAppExterne.Value;
+            Assert.Equal("False", Column("launcher_mode", no));
             Assert.Equal("Caisse 1", Column("titre", no));
             Assert.Equal(Replicateur.CurrentUser.No_Profil.ToString(), Column("no_profil", no));
             Assert.Contains("\"Magasin\":\"LYO\"", Column("options", no));
