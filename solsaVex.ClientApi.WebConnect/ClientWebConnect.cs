@@ -265,9 +265,9 @@ namespace solsaVex.ClientApi.WebConnect
 				}
 				authReqHttp.Method = "GET";
 				string authReqRsrc;
-				using (var responseStream = authReqHttp.GetResponse() as HttpWebResponse)
+				using (var httpResponse = authReqHttp.GetResponse() as HttpWebResponse)
 				{
-					authReqRsrc = HandleHttpResponseString(responseStream, null);
+					authReqRsrc = HandleHttpResponseString(httpResponse, null);
 				}
 				// An empty body or the JSON literal null means the service did not recognise the
 				// guid. This check runs before any HMAC comparison.
@@ -719,13 +719,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -787,13 +787,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -852,13 +852,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -917,13 +917,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -982,13 +982,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1047,13 +1047,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1112,13 +1112,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorie>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1177,13 +1177,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCategorieComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1240,13 +1240,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectClassificationComplete>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectClassificationComplete>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1307,13 +1307,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectClassification>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectClassification>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1374,13 +1374,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectClassificationComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectClassificationComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1439,13 +1439,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCollection>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCollection>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1504,13 +1504,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectGroupeThemes>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectGroupeThemes>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1567,13 +1567,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectMagasinComplet>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectMagasinComplet>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1632,13 +1632,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectMagasin>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectMagasin>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1697,13 +1697,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectMagasinComplet>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectMagasinComplet>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1760,13 +1760,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectMarqueComplete>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectMarqueComplete>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1825,13 +1825,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectMarque>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectMarque>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1890,13 +1890,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectMarqueComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectMarqueComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -1955,13 +1955,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2020,13 +2020,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2085,13 +2085,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2150,13 +2150,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2215,13 +2215,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2280,13 +2280,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2345,13 +2345,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveau>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2410,13 +2410,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectNiveauComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2475,13 +2475,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<Produit>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<Produit>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2540,13 +2540,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectSaison>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectSaison>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2605,13 +2605,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectTaille>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectTaille>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2670,13 +2670,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectTheme>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectTheme>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2735,13 +2735,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectThemeComplete>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectThemeComplete>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2801,13 +2801,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, bon);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectBonClient>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectBonClient>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2864,13 +2864,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectBonClient>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectBonClient>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2928,13 +2928,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectBonClient>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectBonClient>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -2991,13 +2991,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectCartePrePayeeClient>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectCartePrePayeeClient>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3055,13 +3055,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectCartePrePayeeClient>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectCartePrePayeeClient>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3118,13 +3118,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectClient>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectClient>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3183,13 +3183,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectClient>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectClient>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3244,13 +3244,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, client);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectClient>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectClient>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3312,13 +3312,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, carteModification);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectClient>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectClient>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3376,13 +3376,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectClient>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectClient>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3435,13 +3435,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<List<WebConnecListDiffusionId>>(responseStream, apiArgs);
+					return HandleHttpResponse<List<WebConnecListDiffusionId>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3494,13 +3494,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<InfoConnect>(responseStream, apiArgs);
+					return HandleHttpResponse<InfoConnect>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3553,13 +3553,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<InfoCatalogue>(responseStream, apiArgs);
+					return HandleHttpResponse<InfoCatalogue>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3621,15 +3621,15 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
 					// Bytes are streamed straight to the callback. If the callback is null, the
 					// response is checked for errors and then discarded.
-					HandleHttpResponseStream(responseStream, receiveCallback, apiArgs);
+					HandleHttpResponseStream(httpResponse, receiveCallback, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3688,13 +3688,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, transfert);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectConfirmationTransfertCreationReponse>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectConfirmationTransfertCreationReponse>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3755,13 +3755,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<DetailPromotion>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<DetailPromotion>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3820,13 +3820,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<Promotion>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<Promotion>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3885,13 +3885,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<ReleveStock>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<ReleveStock>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -3946,13 +3946,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, transfert);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectTransfert>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectTransfert>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -4009,13 +4009,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectTransfert>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectTransfert>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -4072,13 +4072,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectReservation>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectReservation>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -4135,13 +4135,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, reservation);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectReservation>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectReservation>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -4200,13 +4200,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, paiements);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectReservation>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectReservation>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -4264,13 +4264,13 @@ namespace solsaVex.ClientApi.WebConnect
 			}
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<PagedResult<WebConnectReservation>>(responseStream, apiArgs);
+					return HandleHttpResponse<PagedResult<WebConnectReservation>>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
@@ -4327,13 +4327,13 @@ namespace solsaVex.ClientApi.WebConnect
 			SendRequestBody(webRequest, vente);
 			try
 			{
-				using (var responseStream = ((HttpWebResponse)webRequest.GetResponse()))
+				using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
 				{
 					if (apiArgs != null && apiArgs.XferInfo != null)
 					{
-						FillTransferInfo(apiArgs.XferInfo, responseStream);
+						FillTransferInfo(apiArgs.XferInfo, httpResponse);
 					}
-					return HandleHttpResponse<WebConnectVente>(responseStream, apiArgs);
+					return HandleHttpResponse<WebConnectVente>(httpResponse, apiArgs);
 				}
 			}
 			catch (WebException wexc)
