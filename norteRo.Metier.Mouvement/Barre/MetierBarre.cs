@@ -215,7 +215,7 @@ namespace norteRo.Metier.Mouvement.Barre
 		/// <returns></returns>
 		public ULogInfo MAJInvBar(ContexteMetier ContexteMetier, long noBarreCode, bool ForceMaj, bool Nur = false, bool annuler = false)
 		{
-            using (var ula_mi = ContexteMetier.UseLog("MAJ-INV"))
+            using (ContexteMetier.UseLog("MAJ-INV"))
             {
                 var MAJInvUlog = ContexteMetier.Logs;
                 if (annuler)
@@ -300,7 +300,7 @@ WHERE no_barreent = '{noBarreCode}' and ({!Nur} or (ic.no_barrecode & 16383) = {
 
                         // A HashSet keeps each out-of-scope critmod once. The two lists are
                         // checked with Contains so each code is reported once.
-                        var critmods = new System.Collections.Generic.HashSet<long>();
+                        var critmods = new HashSet<long>();
                         var codesd = new List<string>();
                         var codesi = new List<string>();
 
@@ -318,14 +318,14 @@ WHERE be.no_barreent = '{noBarreCode}' and ({!Nur} or (ic.no_barrecode & 16383) 
                             // In cancel mode only lines whose maj column equals 2 are read again,
                             // so the same lines that were applied can have their quantities
                             // subtracted.
-                            req += $" AND ic.maj = {2}";
+                            req += " AND ic.maj = 2";
                         }
                         else if (!ForceMaj)
                         {
                             // Without ForceMaj, lines whose maj column equals 2 are left out, so a
                             // normal run does not apply the same scan twice; ForceMaj drops this
                             // filter and reads every line.
-                            req += $" AND ic.maj <> {2}";
+                            req += " AND ic.maj <> 2";
                         }
                         // Grouping by barrecode and critmod makes count(no_code) the number of
                         // code rows that match one scan. A count above 1 is treated as a
