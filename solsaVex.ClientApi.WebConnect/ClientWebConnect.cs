@@ -296,7 +296,7 @@ namespace solsaVex.ClientApi.WebConnect
 					using (var hash = new HMACSHA256(authReq.SharedKey))
 					{
 						var expectedResponse = Convert.ToBase64String(hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(authReq.CertificateThumbprint)));
-						if (!(authReqRsrc == expectedResponse))
+						if (authReqRsrc != expectedResponse)
 						{
 							throw new Exception("Le certificat présenté par le service n'est pas homologué !");
 						}
@@ -304,7 +304,7 @@ namespace solsaVex.ClientApi.WebConnect
 					// From here on, every request sends the API key and is accepted only if the
 					// server presents this same certificate. The pin comes from the proven
 					// handshake, not from configuration.
-					_AuthInfo = new AuthInfo("X-API-Key", authReq.Guid + "/" + authReq.Secret, authReq.CertificateThumbprint);
+					_AuthInfo = new AuthInfo(_HttpHeaderApiKey, authReq.Guid + "/" + authReq.Secret, authReq.CertificateThumbprint);
 				}
 				// Clearing the request info stops the endpoint methods from calling Authenticate
 				// again. If authentication throws before this line, the info stays set and the
